@@ -160,8 +160,9 @@ namespace KBiAcargServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Atender("AS_GetParams");
-            OwnerData = Proveedor(ProviderName)[1];
-            return Proveedor(ProviderName)[2];
+            object[] datos = Proveedor(ProviderName);
+            OwnerData = datos[1];
+            return datos[2];
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
@@ -180,23 +181,14 @@ namespace KBiAcargServer
 
     public static class Programa
     {
-        /// <summary>
-        /// Opens the service at net.tcp://localhost:{puerto}/{modulo}.
-        /// </summary>
-        public static ServiceHost Abrir(int puerto, string modulo)
-        {
-            ServiceHost host = new ServiceHost(typeof(ServicioKBiAcarg));
-            KnownTypesSerializerBehavior.ApplyTo(host.AddServiceEndpoint(typeof(IKBiAcargWCF),
-                new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/" + modulo));
-            host.Open();
-            return host;
-        }
-
         public static void Main(string[] args)
         {
             int puerto = args.Length > 0 ? int.Parse(args[0]) : 8731;
             string modulo = args.Length > 1 ? args[1] : "KBiAcarg";
-            ServiceHost host = Abrir(puerto, modulo);
+            ServiceHost host = new ServiceHost(typeof(ServicioKBiAcarg));
+            KnownTypesSerializerBehavior.ApplyTo(host.AddServiceEndpoint(typeof(IKBiAcargWCF),
+                new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/" + modulo));
+            host.Open();
             Console.WriteLine("Servidor en net.tcp://localhost:{0}/{1}; Enter para terminar", puerto, modulo);
             Console.ReadLine();
             host.Close();
