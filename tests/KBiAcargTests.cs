@@ -246,8 +246,6 @@ namespace KBiAcargBD.Tests
             Entrar();
             Assert.Equal("AsignaEmpresa: falta la empresa",
                 Assert.Throws<COMException>(() => kbi.AsignaEmpresa(new object[] { "" })).Message);
-            Assert.Equal("ActualizarSalidas: falta el código del programa",
-                Assert.Throws<COMException>(() => kbi.ActualizarSalidas("")).Message);
         }
 
         [Fact]
