@@ -55,14 +55,15 @@ namespace KBiAcargServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Console.WriteLine("ProgramLogin {0}", Texto(pDataIN, 0));
-            if (Texto(pDataIN, 0) == "" || Texto(pDataIN, 1) == "")
+            string usuarioPedido = Texto(pDataIN, 0);
+            Console.WriteLine("ProgramLogin {0}", usuarioPedido);
+            if (usuarioPedido == "" || Texto(pDataIN, 1) == "")
             {
                 pDataOUT = new object[0];
                 pStError = "Usuario y clave son obligatorios";
                 return 1;
             }
-            usuario = Texto(pDataIN, 0);
+            usuario = usuarioPedido;
             pDataOUT = new object[] { "Bienvenido " + usuario };
             pStError = "";
             return 0;
