@@ -118,16 +118,9 @@ namespace KBiAcargBD
             }
             catch (TimeoutException tex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                object row = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (row == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return row;
-                }
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -221,7 +214,7 @@ namespace KBiAcargBD
             }
             catch (TimeoutException tex)
             {
-                // Timeouts are not retried here, unlike in AS_ApplyUpdates and AS_GetRecords. Only
+                // Timeouts are not retried here, unlike in AS_GetRecords. Only
                 // the exception type name and the inactivity text are reported.
                 throw new COMException(tex.GetType().FullName + Message);
             }
@@ -628,8 +621,8 @@ namespace KBiAcargBD
         }
 
         /// <summary>
-        /// Link loss and timeouts trigger one reconnect and one retry. The retry is outside the
-        /// try, so a second failure is not wrapped.
+        /// Link loss triggers one reconnect and one retry. The retry is outside the try, so a
+        /// second failure is not wrapped. A timeout reconnects but is not retried.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -659,13 +652,9 @@ namespace KBiAcargBD
             }
             catch (TimeoutException tex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] parametrosEntrada = (object[])pDataIN;
-                object[] parametrosSalida;
-
-                int result = com.EjecutarSQL(parametrosEntrada, out parametrosSalida, out pStError);
-                pDataOUT = parametrosSalida;
-                return result;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -186,8 +186,8 @@ namespace KBiAcargBD.Tests
         #region "Reconexión y errores"
 
         /// <summary>
-        /// Under Mono a dropped link gives a TimeoutException, which these calls retry once on a
-        /// new channel after replaying the login.
+        /// Under Mono a dropped link gives a TimeoutException. These calls rebuild the channel and
+        /// replay the login; only AS_GetRecords sends the call again, the others may have been done.
         /// </summary>
         [Fact]
         public void Las_llamadas_con_reintento_reconectan_y_repiten_el_login()
@@ -196,9 +196,12 @@ namespace KBiAcargBD.Tests
             int cuenta;
             object parametros = "";
             CortarEnlace();
+            Assert.Equal(typeof(TimeoutException).FullName + "  " + Inactividad,
+                Assert.Throws<COMException>(() => kbi.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error)).Message);
             Assert.Equal(0, kbi.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             Assert.Equal(new object[] { "ana", "", "SELECT 1" }, salida);
             CortarEnlace();
+            Assert.Throws<COMException>(() => kbi.AS_ApplyUpdates("dsp", new object[] { 1 }, -1, out cuenta, ref owner));
             Assert.Equal(DBNull.Value, kbi.AS_ApplyUpdates("dsp", new object[] { 1 }, -1, out cuenta, ref owner));
             CortarEnlace();
             Assert.Null(kbi.AS_GetRecords("dsp", -1, out cuenta, 0, "", ref parametros, ref owner));
