@@ -369,8 +369,12 @@ namespace KBiAcargBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the current channel. InicializaServer calls this again on reconnect, with
-            // the stored values.
+            // Replaces the current channel, aborting the old one. InicializaServer calls this again
+            // on reconnect, with the stored values.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KBiAcargBD.ServiceReference.IKBiAcargWCF>(valueA, valueB).Channel;
         }
 
