@@ -17,7 +17,7 @@ namespace KBiAcargBD
     {
         //Interfaz AppServer
 
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStModulo);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -75,8 +75,8 @@ namespace KBiAcargBD
         /// <summary>
         /// Server and module are kept so the channel can be rebuilt after a drop.
         /// </summary>
-        private string g_valueA;             //Servidor
-        private string g_valueB;             //Modulo
+        private string g_Servidor;
+        private string g_Modulo;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -335,7 +335,7 @@ namespace KBiAcargBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Modulo);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -364,10 +364,10 @@ namespace KBiAcargBD
         /// calls fail with a NullReferenceException that the general catch turns into a
         /// COMException.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStModulo)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Modulo = pStModulo;
 
             // Replaces the current channel, aborting the old one. InicializaServer calls this again
             // on reconnect, with the stored values.
@@ -375,7 +375,7 @@ namespace KBiAcargBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KBiAcargBD.ServiceReference.IKBiAcargWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KBiAcargBD.ServiceReference.IKBiAcargWCF>(pStServidor, pStModulo).Channel;
         }
 
         private void OnChannelFaulted(Object sender, EventArgs e)
