@@ -375,7 +375,7 @@ namespace KBiAcargBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KBiAcargBD.ServiceReference.IKBiAcargWCF>(pStServidor, pStModulo).Channel;
+            com = new ServiceWrapper<IKBiAcargWCF>(pStServidor, pStModulo).Channel;
         }
 
         private void OnChannelFaulted(Object sender, EventArgs e)
@@ -575,8 +575,7 @@ namespace KBiAcargBD
             try
             {
                 object[] parametrosEntrada = (object[])pDataIN;
-                int result = com.GenerarRMT(parametrosEntrada);
-                return result;
+                return com.GenerarRMT(parametrosEntrada);
             }
             catch (FaultException fex)
             {
